@@ -92,6 +92,7 @@ namespace RecEditor {
 			type = modelId;
 			id = "TFrc";
 			version = 0x5010;
+			eventText = "";
 			StartTime = new DateTime(2007, 1, 1);
 			EndTime = new DateTime(2007, 1, 1);
 		}
@@ -111,13 +112,14 @@ namespace RecEditor {
 			get { return eventText.Substring(0, eventNameLength); }
 			set {
 				if (value == null) value = "";
+				if (value.Length > 255) value = value.Remove(255);
 				// Description is read before eventText is replaced, so the current description is
 				// kept after the new name. The combined text is cut to 256 characters to fit the
 				// 257-byte field.
 				string fullString = value + Description;
 				int len = Math.Min(fullString.Length, 256);
 				eventText = fullString.Substring(0, len);
-				// The byte cast wraps for names longer than 255 characters.
+				// The name was cut to 255 characters above, so its length fits the byte.
 				eventNameLength = (byte)value.Length;
 			}
 		}
@@ -276,9 +278,9 @@ namespace RecEditor {
 		}
 
 		public bool Save(string filename) {
-			// The whole source is copied first so the video data travels with it. Only the header
-			// is then rewritten in the copy.
-			File.Copy(this.filename, filename, true);
+			// The whole source is copied first, unless it is the same file, so the video data
+			// travels with it. Only the header is then rewritten in the copy.
+			if (Path.GetFullPath(filename) != Path.GetFullPath(this.filename)) File.Copy(this.filename, filename, true);
 			this.filename = filename;
 			return Save();
 		}

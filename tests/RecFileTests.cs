@@ -122,6 +122,15 @@ namespace RecEditor {
 		}
 
 		[Fact]
+		public void NameAndDescriptionWorkBeforeLoad() {
+			RecFile file = new RecFile((int)RecFileType.TOPFIELD_TF5000);
+			file.Name = "News";
+			file.Description = "The day's news";
+			Assert.Equal("News", file.Name);
+			Assert.Equal("The day's news", file.Description);
+		}
+
+		[Fact]
 		public void AFileShorterThanTheHeaderFailsToLoad() {
 			string path = Path.Combine(dir, "short.rec");
 			File.WriteAllBytes(path, File.ReadAllBytes(MakeRec(0, "BBC ONE", DateTime.Today, DateTime.Today)).Take(3000).ToArray());
