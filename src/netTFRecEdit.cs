@@ -269,8 +269,7 @@ namespace RecEditor {
 			using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
 			using (EndianBinaryReader reader = new EndianBinaryReader(fs))
 			{
-				SerializeReader e = new SerializeReader(reader);
-				header.Serialize(e, true);
+				header.Serialize(new SerializeReader(reader), true);
 			}
 			this.filename = filename;
 			this.isDirty = false;
@@ -291,8 +290,7 @@ namespace RecEditor {
 			// If the header size changes then this assumption must also change
 			using (FileStream fs = new FileStream(filename, FileMode.OpenOrCreate))
 			using (EndianBinaryWriter writer = new EndianBinaryWriter(fs)) {
-				SerializeWriter e = new SerializeWriter(writer);
-				header.Serialize(e, false);
+				header.Serialize(new SerializeWriter(writer), false);
 			}
 			this.isDirty = false;
 			return true;
