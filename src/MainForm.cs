@@ -54,13 +54,13 @@ namespace RecEditor {
 			ShowFile();
 		}
 
-		void AddField(string label, Control control) {
-			Label text = new Label();
-			text.Text = label;
-			text.AutoSize = true;
-			text.Anchor = AnchorStyles.Left;
+		void AddField(string caption, Control control) {
+			Label label = new Label();
+			label.Text = caption;
+			label.AutoSize = true;
+			label.Anchor = AnchorStyles.Left;
 			control.Anchor = AnchorStyles.Left | AnchorStyles.Right;
-			fields.Controls.Add(text);
+			fields.Controls.Add(label);
 			fields.Controls.Add(control);
 		}
 
